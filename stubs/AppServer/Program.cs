@@ -14,18 +14,13 @@ namespace AppServer
     using System.ServiceModel.Dispatcher;
     using KNmAccatBD.ServiceReference;
 
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Single)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     public class KNmAccatServicio : IKNmAccatWCF
     {
         public static string Usuario;
         public static string Clave;
         static readonly Dictionary<string, List<object>> proveedores = new Dictionary<string, List<object>>();
         bool conectado;
-
-        static void Imprimir(string llamada, params object[] argumentos)
-        {
-            Console.WriteLine(llamada + "(" + string.Join(", ", argumentos.Select(Texto)) + ")");
-        }
 
         static string Texto(object valor)
         {
@@ -35,9 +30,13 @@ namespace AppServer
             return valor == null ? "null" : valor.ToString();
         }
 
+        /// <summary>
+        /// Prints the call with its arguments and, where it requires login, faults a session that
+        /// has not logged in.
+        /// </summary>
         void Imprimir(string llamada, bool requiereLogin, params object[] argumentos)
         {
-            Imprimir(llamada, argumentos);
+            Console.WriteLine(llamada + "(" + string.Join(", ", argumentos.Select(Texto)) + ")");
             if (requiereLogin && !conectado)
                 throw new FaultException("Sesión no iniciada: ingrese con ProgramLogin antes de " + llamada);
         }
