@@ -41,6 +41,7 @@ namespace KNmAccatBD.Tests
             // Run from its own folder: mono would take the WCF client's System.ServiceModel.dll
             // beside the tests over its own.
             string servidor = typeof(ServidorPrueba).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(atributo => atributo.Key == "AppServer").Value;
+            // Standard input is redirected only to hold it open: the server stops when it closes.
             proceso = new Process { StartInfo = new ProcessStartInfo("mono", servidor + " " + Puerto + " " + Usuario + " " + Clave) { RedirectStandardInput = true, RedirectStandardOutput = true } };
             proceso.OutputDataReceived += (origen, linea) => { lock (lineas) if (linea.Data != null) lineas.Add(linea.Data); };
             proceso.Start();
