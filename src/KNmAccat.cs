@@ -71,8 +71,8 @@ namespace KNmAccatBD
         }
 
         /// <summary>
-        /// On a communication failure or timeout it reconnects and sends the update once more. A
-        /// second failure is not caught and leaves as the raw WCF exception.
+        /// On a communication failure or timeout it reconnects but does not send the update again,
+        /// since the server may already have applied it; the caller gets a COMException.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -89,24 +89,18 @@ namespace KNmAccatBD
             catch (FaultException exception)
             {
                 // FaultException derives from CommunicationException, so this handler must stay
-                // above that one. Otherwise server faults would trigger a reconnect and a resend.
+                // above that one. Otherwise server faults would trigger a reconnect.
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException exception)
             {
                 InicializaServer();
-                object retorno2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retorno2 == null)
-                    return DBNull.Value;
-                return retorno2;
+                throw new COMException(exception.Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception)
             {
                 InicializaServer();
-                object retorno3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retorno3 == null)
-                    return DBNull.Value;
-                return retorno3;
+                throw new COMException(exception.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -528,9 +522,9 @@ namespace KNmAccatBD
         }
 
         /// <summary>
-        /// The only business call that reconnects and retries once on a communication failure or
-        /// timeout. A failing login inside InicializaServer raises a COMException that goes
-        /// straight to the caller.
+        /// The only business call that reconnects on a communication failure or timeout. The
+        /// statement is not sent again, since the server may already have run it. A failing login
+        /// inside InicializaServer raises a COMException that goes straight to the caller.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -547,26 +541,15 @@ namespace KNmAccatBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException exception)
             {
                 InicializaServer();
-                // The cast is repeated because the value assigned in the try block is not
-                // definitely assigned here.
-                parametros = (object[])pDataIN;
-                object[] arrOut;
-                int resultado = com.EjecutarSQL(parametros, out arrOut, out  pStError);
-                pDataOUT = arrOut;
-                return resultado;
+                throw new COMException(exception.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception)
             {
                 InicializaServer();
-                parametros = (object[])pDataIN;
-                object[] arrOut;
-                int resultado = com.EjecutarSQL(parametros, out arrOut, out pStError);
-                pDataOUT = arrOut;
-                return resultado;
-
+                throw new COMException(exception.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -102,12 +102,16 @@ namespace KNmAccatBD.Tests
         [Fact]
         public void ServidorReiniciado_ReconectaYReintentaOAvisaInactividad()
         {
-            KNmAccat sql = servidor.Conectar(), registros = servidor.Conectar(), generico = servidor.Conectar();
+            KNmAccat sql = servidor.Conectar(), registros = servidor.Conectar(), generico = servidor.Conectar(), cambios = servidor.Conectar();
             servidor.Reiniciar();
             object salida, owner = null, parametros = "";
             string error;
-            int cantidad;
+            int cantidad, errores;
 
+            // What the server may already have applied is not sent again; the session comes back.
+            Assert.EndsWith(Inactividad, Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "UPDATE Cargos" }, out salida, out error)).Message);
+            Assert.Throws<COMException>(() => cambios.AS_ApplyUpdates("Reenvio", new object[] { new object[] { 1, "Jefe" } }, 0, out errores, ref owner));
+            Assert.Equal(new object[0], cambios.AS_GetRecords("Reenvio", -1, out cantidad, 0, "", ref parametros, ref owner));
             Assert.Equal(1, sql.EjecutarSQL(new object[] { "SELECT 2" }, out salida, out error));
             Assert.Equal(new object[] { "SELECT 2" }, salida);
             Assert.Equal(new object[0], registros.AS_GetRecords("Vacio", -1, out cantidad, 0, "", ref parametros, ref owner));
