@@ -62,7 +62,9 @@ namespace KNmAccatBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // The previous channel is replaced without being closed or aborted.
+            // The previous channel is aborted, which releases its session and connection.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmAccatWCF>(valueA, valueB).Channel;
         }
 
