@@ -314,7 +314,7 @@ namespace KNmAccatBD
 
         /// <summary>
         /// Returns the service's result code. InicializaServer treats 1 as failure. A communication
-        /// failure or timeout returns 0 with the error text instead of throwing.
+        /// failure or timeout returns 1 with the error text instead of throwing.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -339,13 +339,13 @@ namespace KNmAccatBD
                 // missing output array.
                 p_data_out = 0;
                 p_txtError = exception.Message; 
-                return 0;
+                return 1;
             }
             catch (TimeoutException exception)
             {
                 p_data_out = 0; //lo declaro porque sino en AutoVba indica un error si no hay salida sólo de entrada.
                 p_txtError = exception.Message; 
-                return 0; 
+                return 1; 
             }
             catch (Exception ex)
             {

@@ -119,13 +119,13 @@ namespace KNmAccatBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_SinServidorDevuelveCeroYElError()
+        public void ProgramLogin_SinServidorDevuelveUnoYElError()
         {
             KNmAccat cliente = new KNmAccat();
             cliente.Set_Appserver("localhost", ServidorPrueba.PuertoLibre());
             object salida;
             string error;
-            Assert.Equal(0, cliente.ProgramLogin(new object[] { ServidorPrueba.Usuario, ServidorPrueba.Clave }, out salida, out error));
+            Assert.Equal(1, cliente.ProgramLogin(new object[] { ServidorPrueba.Usuario, ServidorPrueba.Clave }, out salida, out error));
             Assert.False(string.IsNullOrEmpty(error));
         }
 
