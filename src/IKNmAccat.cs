@@ -12,7 +12,7 @@ namespace KNmAccatBD
     public interface IKNmAccat
     {
         //involucrados en el cliente
-        void Set_Appserver(string valueA,string valueB);
+        void Set_Appserver(string servidor,string puerto);
         /// <summary>
         /// Arrays pass as object variants and are cast to object arrays, so other shapes fail with
         /// a COMException.

@@ -31,8 +31,8 @@ namespace KNmAccatBD
         object g_data_in = null;
         object g_data_out = null;
         string g_Txterror = null;
-        string g_valueA = null;
-        string g_valueB = null;
+        string g_servidor = null;
+        string g_puerto = null;
 
         /// <summary>
         /// Opens no connection; the caller supplies the endpoint through Set_Appserver.
@@ -47,7 +47,7 @@ namespace KNmAccatBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // ProgramLogin sets g_data_in again to the same value, so later reconnects keep that
             // login data.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -58,14 +58,14 @@ namespace KNmAccatBD
         /// Stores the endpoint values so InicializaServer can rebuild the channel after a
         /// communication failure or timeout.
         /// </summary>
-        public void Set_Appserver(string valueA , string valueB)
+        public void Set_Appserver(string servidor , string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             // The previous channel is aborted, which releases its session and connection.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmAccatWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmAccatWCF>(servidor, puerto).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
