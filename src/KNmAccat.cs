@@ -23,7 +23,7 @@ namespace KNmAccatBD
         /// channel may point at a closed or faulted session.
         /// </summary>
         private IKNmAccatWCF com;
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
         /// Last login input, kept so InicializaServer can log in again with the same data after the
         /// channel drops.
@@ -102,7 +102,7 @@ namespace KNmAccatBD
             catch (TimeoutException exception)
             {
                 InicializaServer();
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -201,7 +201,7 @@ namespace KNmAccatBD
             {
                 // A timeout is not retried here, unlike AS_GetRecords. The caller gets the
                 // exception type name followed by the inactivity text.
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -226,7 +226,7 @@ namespace KNmAccatBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -251,7 +251,7 @@ namespace KNmAccatBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -276,7 +276,7 @@ namespace KNmAccatBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -304,7 +304,7 @@ namespace KNmAccatBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -382,11 +382,11 @@ namespace KNmAccatBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -408,11 +408,11 @@ namespace KNmAccatBD
             {
                 // Two spaces separate the type name from the text here and in the methods below;
                 // the methods above use none.
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -432,11 +432,11 @@ namespace KNmAccatBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -459,11 +459,11 @@ namespace KNmAccatBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -485,11 +485,11 @@ namespace KNmAccatBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -510,11 +510,11 @@ namespace KNmAccatBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -546,12 +546,12 @@ namespace KNmAccatBD
             catch (CommunicationException exception)
             {
                 InicializaServer();
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
                 InicializaServer();
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
