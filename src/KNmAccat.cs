@@ -151,17 +151,17 @@ namespace KNmAccatBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object retorno2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
+                object retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return retorno2;
+                return retorno;
 
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object retorno3 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
+                object retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return retorno3;
+                return retorno;
             }
             catch (Exception ex)
             {
@@ -323,7 +323,7 @@ namespace KNmAccatBD
                 // Saved before the cast, so a failing input is still kept and reused by later
                 // reconnects.
                 g_data_in = p_data_in;
-                object[] pDataIN = (object[])p_data_in; ;
+                object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
                 int result = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
@@ -530,10 +530,9 @@ namespace KNmAccatBD
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] parametros;
             try
             {
-                parametros = (object[])pDataIN;
+                object[] parametros = (object[])pDataIN;
                 object[] arrOut;
                 int resultado = com.EjecutarSQL(parametros, out arrOut, out pStError);
                 pDataOUT = arrOut;
